@@ -1,0 +1,8 @@
+namespace ManagedDll
+{
+	public class DoManager
+	{
+		public DoManager() { }
+		public static bool IsExcel = true;
+	}
+}
