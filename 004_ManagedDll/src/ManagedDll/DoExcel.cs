@@ -1,7 +1,9 @@
 using ManagedCSharp;
+using System;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Security;
+using System.Windows.Forms;
 
 namespace ManagedDll
 {
@@ -48,6 +50,18 @@ namespace ManagedDll
     public static void Update([MarshalAs(UnmanagedType.U1)] bool hasHeader)
     {
       ManagedClass.SendBuffer(hasHeader);
+    }
+
+    public static unsafe void ShowCSharpMessageBox(int* value)
+    {
+      MessageBox.Show((*value).ToString());
+    }
+
+    public static unsafe void SendCellDataAlignmentBorders(int colNo, int rowNo, char* data, MxExcelCellData* cdata, int count)
+    {
+      string data1 = (string) null;
+      data1 = new string(data);
+      ManagedClass.SendCellDataAlignmentBorders(colNo, rowNo, ref data1, (IntPtr) cdata, count);
     }
 
     public static void SetTimeCol(int tc)
