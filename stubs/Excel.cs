@@ -193,14 +193,20 @@ namespace Microsoft.Office.Interop.Excel
             }
         }
 
+        /// <summary>
+        /// The whole sheet's style when the range is all of the sheet, so that it is set once.
+        /// </summary>
+        private IXLStyle Style => Cells.RowCount() == XLHelper.MaxRowNumber && Cells.ColumnCount() == XLHelper.MaxColumnNumber
+            ? Cells.Worksheet.Style : Cells.Style;
+
         public object NumberFormat
         {
-            set { Cells.Style.NumberFormat.Format = (string)value; }
+            set { Style.NumberFormat.Format = (string)value; }
         }
 
         public object HorizontalAlignment
         {
-            set { Cells.Style.Alignment.Horizontal = Alignments[Convert.ToInt32(value)]; }
+            set { Style.Alignment.Horizontal = Alignments[Convert.ToInt32(value)]; }
         }
 
         public object ColumnWidth
