@@ -32,9 +32,9 @@ namespace GarreMex
                 return false;
             }
 
-            StartListener();
-
             commandsList = new List<string>();
+
+            StartListener();
             return true;
         }
 
@@ -107,7 +107,10 @@ namespace GarreMex
                             var readData = await networkStream.ReadAsync(bytes, 0, bytes.Length);
                             var messageReceived = Encoding.UTF8.GetString(bytes, 0, readData);
 
-                            commandsList.Add(messageReceived);
+                            lock (commandsList)
+                            {
+                                commandsList.Add(messageReceived);
+                            }
 
                             if (messageReceived.ToLower().Contains("runno"))
                             {
@@ -138,6 +141,7 @@ namespace GarreMex
                             tcpClient.Close();
                             System.Threading.Thread.Sleep(500);
                             StartListener();
+                            return;
                         }
                     }
                 }
@@ -167,14 +171,20 @@ namespace GarreMex
 
         public static string GetCommandFromList()
         {
-            string command = commandsList[0];
-            commandsList.RemoveAt(0);
-            return command;
+            lock (commandsList)
+            {
+                string command = commandsList[0];
+                commandsList.RemoveAt(0);
+                return command;
+            }
         }
 
         public static bool IsPendingCommand()
         {
-            return commandsList.Count > 0;
+            lock (commandsList)
+            {
+                return commandsList.Count > 0;
+            }
         }
 
         public static void SetTcpPort(int newPort)

@@ -25,6 +25,9 @@ namespace DependencyInst
                     },
                 };
                 process.Start();
+                // The output is read and dropped, so a full pipe can't stop the setup.
+                process.BeginOutputReadLine();
+                process.BeginErrorReadLine();
                 process.WaitForExit();
                 Console.WriteLine("FTDI has been installed");
                 return process.ExitCode;

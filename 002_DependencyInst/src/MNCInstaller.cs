@@ -13,18 +13,20 @@ namespace DependencyInst
 
         [DllImport("Kernel32.dll", SetLastError = true, CharSet = CharSet.Unicode)]
         static extern bool Wow64DisableWow64FsRedirection(out IntPtr OldValue);
+        [DllImport("Kernel32.dll", SetLastError = true, CharSet = CharSet.Unicode)]
+        static extern bool Wow64RevertWow64FsRedirection(IntPtr OldValue);
         public static void Install(string dir, string driver)
         {
+            bool is64 = false;
+            IntPtr ptr = IntPtr.Zero;
             try
             {
-                bool is64;
                 // For a 32-bit process on 64-bit Windows, System32 is redirected. Turning this off
                 // for the thread makes the System32 path below start the 64-bit PowerShell and
-                // pnputil.
+                // pnputil; it is turned back on afterwards.
                 IsWow64Process(Process.GetCurrentProcess().Handle, out is64);
                 if (is64)
                 {
-                    IntPtr ptr = IntPtr.Zero;
                     Wow64DisableWow64FsRedirection(out ptr);
                 }
 
@@ -35,7 +37,10 @@ namespace DependencyInst
             }
             catch (Exception) { }
 
-            
+            if (is64)
+            {
+                Wow64RevertWow64FsRedirection(ptr);
+            }
         }
 
         /// <summary>
@@ -61,11 +66,13 @@ namespace DependencyInst
             var process = Process.Start(processInfo);
             if (process == null) return -10;
             if (!wait) return 0;
-            process.WaitForExit();
-
             // *** Read the streams ***
+            // Standard error is read alongside standard output, so neither pipe fills and stops
+            // the command before it exits.
+            var errorRead = process.StandardError.ReadToEndAsync();
             string output = process.StandardOutput.ReadToEnd();
-            string error = process.StandardError.ReadToEnd();
+            string error = errorRead.Result;
+            process.WaitForExit();
 
             int exitCode = process.ExitCode;
 
