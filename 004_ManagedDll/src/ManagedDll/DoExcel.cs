@@ -12,11 +12,9 @@ namespace ManagedDll
     [return: MarshalAs(UnmanagedType.U1)]
     public static unsafe bool OpenExistingWorkbook(char* fileNameAndPath, int updateCopy, char* sheetName)
     {
-      string sheetName1 = (string) null;
-      string fileNameAndPath1 = (string) null;
-      fileNameAndPath1 = new string(fileNameAndPath);
-      sheetName1 = new string(sheetName);
-      return ManagedClass.OpenExistingWorkbook(ref fileNameAndPath1, updateCopy, ref sheetName1);
+      string path = new string(fileNameAndPath);
+      string sheet = new string(sheetName);
+      return ManagedClass.OpenExistingWorkbook(ref path, updateCopy, ref sheet);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -27,9 +25,8 @@ namespace ManagedDll
 
     public static unsafe char* GetWorkbookSheets(char* fileNameAndPath)
     {
-      string fileNameAndPath1 = (string) null;
-      fileNameAndPath1 = new string(fileNameAndPath);
-      return (char*) Marshal.StringToHGlobalUni(ManagedClass.GetWorkbookSheets(ref fileNameAndPath1)).ToPointer();
+      string path = new string(fileNameAndPath);
+      return (char*) Marshal.StringToHGlobalUni(ManagedClass.GetWorkbookSheets(ref path)).ToPointer();
     }
 
     public static unsafe char* LastException()
@@ -59,9 +56,8 @@ namespace ManagedDll
 
     public static unsafe void SendCellDataAlignmentBorders(int colNo, int rowNo, char* data, MxExcelCellData* cdata, int count)
     {
-      string data1 = (string) null;
-      data1 = new string(data);
-      ManagedClass.SendCellDataAlignmentBorders(colNo, rowNo, ref data1, (IntPtr) cdata, count);
+      string text = new string(data);
+      ManagedClass.SendCellDataAlignmentBorders(colNo, rowNo, ref text, (IntPtr) cdata, count);
     }
 
     public static void SetTimeCol(int tc)
@@ -81,27 +77,23 @@ namespace ManagedDll
 
     public static unsafe void SendCurrentCellDataStr(int colNo, int rowNo, char* data)
     {
-      string data1 = (string) null;
-      data1 = new string(data);
-      ManagedClass.SendCurrentCellDataStr(colNo, rowNo, ref data1);
+      string text = new string(data);
+      ManagedClass.SendCurrentCellDataStr(colNo, rowNo, ref text);
     }
 
     public static void SendCurrentCellDataNum(int colNo, int rowNo, double data)
     {
-      double data1 = data;
-      ManagedClass.SendCurrentCellDataNum(colNo, rowNo, ref data1);
+      ManagedClass.SendCurrentCellDataNum(colNo, rowNo, ref data);
     }
 
     public static void SendCurrentCellDataNum(int colNo, int rowNo, int data)
     {
-      int data1 = data;
-      ManagedClass.SendCurrentCellDataNum(colNo, rowNo, ref data1);
+      ManagedClass.SendCurrentCellDataNum(colNo, rowNo, ref data);
     }
 
     public static void SendCurrentCellDataNum(int colNo, int rowNo, uint data)
     {
-      uint data1 = data;
-      ManagedClass.SendCurrentCellDataNum(colNo, rowNo, ref data1);
+      ManagedClass.SendCurrentCellDataNum(colNo, rowNo, ref data);
     }
 
     public static void SetCurrentCellColor(int colNo, int rowNo, int colorNum)
