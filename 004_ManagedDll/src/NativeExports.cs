@@ -19,79 +19,66 @@ internal static unsafe class NativeExports
 
 	internal static void ShowMessageBox(int* value)
 	{
-		new DoExcel();
 		DoExcel.ShowCSharpMessageBox(value);
 	}
 
 	internal static bool OpenExistingWorkbook(char* fileNameAndPath, int updateCopy, char* sheetName)
 	{
-		new DoExcel();
 		return DoExcel.OpenExistingWorkbook(fileNameAndPath, updateCopy, sheetName);
 	}
 
 	internal static bool OpenNewWorkbook()
 	{
-		new DoExcel();
 		return DoExcel.OpenNewWorkbook();
 	}
 
 	internal static void ShowExcel()
 	{
-		new DoExcel();
 		DoExcel.ShowExcel();
 	}
 
 	internal static void PrintSheet()
 	{
-		new DoExcel();
 		DoExcel.PrintSheet();
 	}
 
 	internal static void CloseExcel(bool save)
 	{
-		new DoExcel();
 		DoExcel.CloseExcel(save);
 	}
 
 	internal static void DisconnectExcel(bool close)
 	{
-		new DoExcel();
 		DoExcel.DisconnectExcel(close);
 	}
 
 	internal static char* GetWorkbookSheets(char* fileNameAndPath)
 	{
-		new DoExcel();
 		return DoExcel.GetWorkbookSheets(fileNameAndPath);
 	}
 
 	internal static char* LastException()
 	{
-		new DoExcel();
 		return DoExcel.LastException();
 	}
 
 	internal static void SetSheetOffsets(int colOfs, int rowOfs)
 	{
-		new DoExcel();
 		DoExcel.SetSheetOffsets(colOfs, rowOfs);
 	}
 
 	internal static void SetCurrentSheetColumnWidth(int colNo, int columnWidth)
 	{
-		new DoExcel();
 		DoExcel.SetCurrentSheetColumnWidth(colNo, columnWidth);
 	}
 
 	internal static void SetCurrentCellBorders(int colNo, int rowNo, int left, int top, int right, int bottom)
 	{
-		new DoExcel();
 		DoExcel.SetCurrentCellBorders(colNo, rowNo, left, top, right, bottom);
 	}
 
 	internal static void SetAllCellsToGeneral()
 	{
-		new DoExcel();
 		DoExcel.SetAllCellsToGeneral();
 	}
 
@@ -122,49 +109,41 @@ internal static unsafe class NativeExports
 
 	internal static void SendCurrentCellDataStr(int colNo, int rowNo, char* data)
 	{
-		new DoExcel();
 		DoExcel.SendCurrentCellDataStr(colNo, rowNo, data);
 	}
 
 	internal static void SendCurrentCellDataNum(int colNo, int rowNo, uint data)
 	{
-		new DoExcel();
 		DoExcel.SendCurrentCellDataNum(colNo, rowNo, data);
 	}
 
 	internal static void SendCurrentCellDataNum(int colNo, int rowNo, int data)
 	{
-		new DoExcel();
 		DoExcel.SendCurrentCellDataNum(colNo, rowNo, data);
 	}
 
 	internal static void SendCurrentCellDataNum(int colNo, int rowNo, double data)
 	{
-		new DoExcel();
 		DoExcel.SendCurrentCellDataNum(colNo, rowNo, data);
 	}
 
 	internal static void SetCurrentCellColor(int colNo, int rowNo, int colorNum)
 	{
-		new DoExcel();
 		DoExcel.SetCurrentCellColor(colNo, rowNo, colorNum);
 	}
 
 	internal static void SetCurrentCellAlignment(int colNo, int rowNo, int alignment)
 	{
-		new DoExcel();
 		DoExcel.SetCurrentCellAlignment(colNo, rowNo, alignment);
 	}
 
 	internal static void SetHasGridLines(bool state)
 	{
-		new DoExcel();
 		DoExcel.SetHasGridLines(state);
 	}
 
 	internal static int SetAppendData(int maxColNo)
 	{
-		new DoExcel();
 		return DoExcel.SetAppendData(maxColNo);
 	}
 
