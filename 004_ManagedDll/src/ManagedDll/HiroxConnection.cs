@@ -4,8 +4,7 @@ using static ManagedCSharp.HiroxSDKCommunicator;
 namespace ManagedDll {
 	public class HiroxConnection {
 		public unsafe static void ConnectToHirox(HWND__* hwnd) {
-			nint h = (nint)hwnd;
-			ConnectHiroxSDK(h);
+			ConnectHiroxSDK((nint)hwnd);
 		}
 
 		public unsafe static bool GetImageFromHirox(char* str) {
