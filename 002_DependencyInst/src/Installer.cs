@@ -42,17 +42,11 @@ namespace DependencyInst
         public string getAssemblyPath()
         {
             string customActionData = "";
-            StringDictionary ctx = Context.Parameters;
 
             if (Context.Parameters.Count > 0)
             {
                 foreach (string key in Context.Parameters.Keys)
                 {
-                    if (key.ToLower().Equals("action"))
-                    {
-                        string action = Context.Parameters[key];
-                    }
-
                     if (key.ToLower().Equals("assemblypath"))
                     {
                         customActionData = Context.Parameters[key];
@@ -130,10 +124,8 @@ namespace DependencyInst
         static public int CheckForRuntime()
         {
             string arch = "86";
-            string arch2 = "64";
             var pth = Path.Combine(AssemblyDirectory, "Redist");
             var execx86 = Path.Combine(pth, "vc_redist.x"+arch+".exe");
-            var execx64 = Path.Combine(pth, "vc_redist.x" + arch2 + ".exe");
             if (File.Exists(execx86))
             {
                 return MncInstaller.ExecuteCommand(" -executionpolicy unrestricted .\\install_redist.ps1", false, pth);
