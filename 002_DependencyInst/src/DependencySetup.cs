@@ -4,5 +4,5 @@ namespace DependencyInst {
     /// <summary>
     /// Takes the label and the text to put in it.
     /// </summary>
-    public           delegate void TextSetter(Label box, string val);
+    public delegate void TextSetter(Label box, string val);
 }
