@@ -260,13 +260,13 @@ namespace ManagedCSharp
                     for (int i = 0; row != null && i < row.Texts.Length; i++)
                     {
                         Range cell = Cell(row.ColNo + i, r + 1);
-                        int[] format = row.Formats.Skip(i * 5).Take(5).ToArray();
+                        int f = i * 5;
                         WriteTableCell(cell, row.ColNo + i, row.Texts[i], hasHeader && r == 0);
-                        if (format[0] != 0)
+                        if (row.Formats[f] != 0)
                         {
-                            cell.HorizontalAlignment = format[0];
+                            cell.HorizontalAlignment = row.Formats[f];
                         }
-                        SetBorders(cell, format[1], format[2], format[3], format[4]);
+                        SetBorders(cell, row.Formats[f + 1], row.Formats[f + 2], row.Formats[f + 3], row.Formats[f + 4]);
                     }
                 }
                 Array.Clear(table, 0, table.Length);
